@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Text;
-using Piigab.Wpf.Localization;
+using Velnoza.Wpf.Localization;
 using FenneRa.PropertyContainers.Misc;
 using System.Resources;
 

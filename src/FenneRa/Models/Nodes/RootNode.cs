@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Media.Imaging;
 using System.Xml.Linq;
-using Piigab.Wpf.Localization;
+using Velnoza.Wpf.Localization;
 
 namespace FenneRa
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media.Imaging;
 using System.Xml.Linq;
-using Piigab.Wpf.Localization;
+using Velnoza.Wpf.Localization;
 
 namespace FenneRa
 {

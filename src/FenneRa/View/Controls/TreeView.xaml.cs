@@ -146,17 +146,17 @@ namespace FenneRa
         #region Context Submenus
         private MenuItem AddDeviceMenu()
         {
-            return AddMenu(new Uri("pack://application:,,,/FenneRa;component/Images/Device.png"), Piigab.Wpf.Localization.ResourceLanguageHandler.getValue(401));
+            return AddMenu(new Uri("pack://application:,,,/FenneRa;component/Images/Device.png"), Velnoza.Wpf.Localization.ResourceLanguageHandler.getValue(401));
         }
 
         private MenuItem AddTelegramMenu()
         {
-            return AddMenu(new Uri("pack://application:,,,/FenneRa;component/Images/Telegram.png"), Piigab.Wpf.Localization.ResourceLanguageHandler.getValue(402));
+            return AddMenu(new Uri("pack://application:,,,/FenneRa;component/Images/Telegram.png"), Velnoza.Wpf.Localization.ResourceLanguageHandler.getValue(402));
         }
 
         private MenuItem AddObjectMenu()
         {
-            return AddMenu(new Uri("pack://application:,,,/FenneRa;component/Images/Object.png"), Piigab.Wpf.Localization.ResourceLanguageHandler.getValue(403));
+            return AddMenu(new Uri("pack://application:,,,/FenneRa;component/Images/Object.png"), Velnoza.Wpf.Localization.ResourceLanguageHandler.getValue(403));
         }
 
         private MenuItem AddMenu(Uri image, String header)
@@ -175,7 +175,7 @@ namespace FenneRa
             MenuItem menu = new MenuItem();
 
             menu.Icon = Functions.CreateImage(new Uri("pack://application:,,,/FenneRa;component/Images/Cut.png"));
-            menu.Header = Piigab.Wpf.Localization.ResourceLanguageHandler.getValue(300);
+            menu.Header = Velnoza.Wpf.Localization.ResourceLanguageHandler.getValue(300);
             menu.Click += CutNode;
 
             return menu;
@@ -186,7 +186,7 @@ namespace FenneRa
             MenuItem menu = new MenuItem();
 
             menu.Icon = Functions.CreateImage(new Uri("pack://application:,,,/FenneRa;component/Images/Copy.png"));
-            menu.Header = Piigab.Wpf.Localization.ResourceLanguageHandler.getValue(301);
+            menu.Header = Velnoza.Wpf.Localization.ResourceLanguageHandler.getValue(301);
             menu.Click += CopyNode;
 
             return menu;
@@ -197,7 +197,7 @@ namespace FenneRa
             MenuItem menu = new MenuItem();
 
             menu.Icon = Functions.CreateImage(new Uri("pack://application:,,,/FenneRa;component/Images/Paste.png"));
-            menu.Header = Piigab.Wpf.Localization.ResourceLanguageHandler.getValue(302);
+            menu.Header = Velnoza.Wpf.Localization.ResourceLanguageHandler.getValue(302);
             menu.Click += PasteNode;
 
             return menu;
@@ -208,7 +208,7 @@ namespace FenneRa
             MenuItem menu = new MenuItem();
 
             menu.Icon = Functions.CreateImage(new Uri("pack://application:,,,/FenneRa;component/Images/Erase.png"));
-            menu.Header = Piigab.Wpf.Localization.ResourceLanguageHandler.getValue(404);
+            menu.Header = Velnoza.Wpf.Localization.ResourceLanguageHandler.getValue(404);
             menu.Click += RemoveNode;
 
             return menu;
