@@ -197,6 +197,10 @@ namespace FenneRa
                     return 4;
                 case MBusDataTypes.FLOAT:
                     return 4;
+                case MBusDataTypes.INT48:
+                    return 6;
+                case MBusDataTypes.INT64:
+                    return 8;
             }
             return 0;
         }
@@ -222,7 +226,7 @@ namespace FenneRa
             PropertyDescriptor registerProperty = TypeDescriptor.GetProperties(branch.Properties).Find(propertyName, false);
             ulong value = ulong.Parse(registerProperty.GetValue(branch.Properties).ToString());
 
-            if (protocol == Protocol.MBus && value > 65535)
+            if (protocol == Protocol.JBus && value > 65535)
             {
 
                 InvalidProperty invalidProperty = new ErroredProperty(branch.Properties, propertyName, ResourceLanguageHandler.getValue(2610));

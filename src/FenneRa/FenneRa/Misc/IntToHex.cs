@@ -13,7 +13,7 @@ namespace FenneRa
         }
         public static implicit operator HexStringPair(string str)
         {
-            string[] newValues = str.Split(new[] { ' ' });
+            string[] newValues = str.Split(new[] { ' ' }, 2);
             return new HexStringPair(newValues[0], newValues[1]);
         }
         public override string ToString()
