@@ -244,6 +244,7 @@ namespace FenneRa
             parent.Branches.Add(newNode);
             summeryView.Update(project.Root);
             mainWindow.NotifyProjectUnsaved();
+            project.Saved = false;
             NodeCreated(parent);
             SortObjectIDs(parent);
         }
@@ -424,7 +425,7 @@ namespace FenneRa
             }
             else if (node is TelegramNode)
             {
-                ChannelNode parent = node.Parent as ChannelNode;
+                ChannelNode parent = node.Parent.Parent as ChannelNode;
                 RemoveNodeRePopulateList(node.Parent as BranchNode, listViewChannel, parent);
             }
             else if (node is ObjectNode)
@@ -501,6 +502,7 @@ namespace FenneRa
 
             parent.Branches.Move(sourceBranch, targetBranch);
             mainWindow.NotifyProjectUnsaved();
+            project.Saved = false;
         }
         private void MoveNodeToOtherParent(ObjectNode source, BranchNode target)
         {
@@ -538,6 +540,7 @@ namespace FenneRa
             BranchNode formerParent = source.Parent as BranchNode;
             formerParent.Branches.Remove((BranchNode)source);
             mainWindow.NotifyProjectUnsaved();
+            project.Saved = false;
         }
         public void MoveNodeUp(BranchNode node)
         {
