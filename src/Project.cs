@@ -69,7 +69,7 @@ namespace Velnoza.Core.Domain
             }
             TelegramNode telegram = TelegramOf(parent);
             telegram.Branches.Add(new ObjectNode(telegram));
-            (telegram.Properties as TelegramProperties).CalculateLength();
+            CalculateLength(telegram);
         }
 
         public void Copy(BaseNode node)
@@ -94,7 +94,7 @@ namespace Velnoza.Core.Domain
             else if (copiedNode is ObjectNode)
             {
                 parent.Branches.Add(new ObjectNode(new XElement(copiedXml), parent));
-                (parent.Properties as TelegramProperties).CalculateLength();
+                CalculateLength(parent);
             }
         }
 
@@ -103,9 +103,14 @@ namespace Velnoza.Core.Domain
             BranchNode parent = node.Parent as BranchNode;
             parent.Branches.Remove(node);
             if (parent is TelegramNode)
-                (parent.Properties as TelegramProperties).CalculateLength();
+                CalculateLength(parent);
             if (SelectedNode == node)
                 SelectedNode = null;
+        }
+
+        private static void CalculateLength(BranchNode telegram)
+        {
+            (telegram.Properties as TelegramProperties).CalculateLength();
         }
 
         private TelegramNode TelegramOf(BranchNode node)
