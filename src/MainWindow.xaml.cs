@@ -224,7 +224,10 @@ namespace FenneRa
 
         private void Add_Click(object sender, RoutedEventArgs e)
         {
-            projectHandler.AddNode();
+            if (projectHandler.Project.SelectedNode == null)
+                projectHandler.AddNode(projectHandler.Project.Root.ChannelNode);
+            else
+                projectHandler.AddNode();
         }
 
         private void AddDevice_Click(object sender, RoutedEventArgs e)
