@@ -293,7 +293,12 @@ namespace FenneRa
         {
             if (!(node is ObjectNode))
                 return;
+            TelegramNode telegram = node.Parent as TelegramNode;
             project.Cut(node);
+            ReorderObjectIds(telegram);
+            summeryView.Update(project.Root);
+            mainWindow.NotifyProjectUnsaved();
+            project.Saved = false;
             mainWindow.DisplayCopiedNode(project.CopiedNode);
             NodeCutted(project.CopiedNode);
         }
