@@ -33,6 +33,7 @@ namespace FenneRa
             : base(xml, owner)
         {
             this.Name = InitProperty<string>("Name", owner.Header);
+            this.deviceId = InitHexProperty<ushort>("DeviceId", 0);
             this.primaryAddress = InitProperty<byte>("PrimaryAddress", 0);
             this.idNumber = InitProperty<string>("IdNumber", "00000000");
             this.version = InitHexProperty<byte>("Version", 16);

@@ -72,6 +72,7 @@ namespace FenneRa
 		{
 			// ObjectId
 			objectId = InitProperty<byte>("ObjectId", 0);
+			this.deviceId = FetchDeviceID();
 			
 			// Name
 			Name = InitProperty<string>("Name", owner.Header);
