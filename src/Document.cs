@@ -17,7 +17,7 @@ namespace FenneRa
 
         public void Create()
         {
-            StreamWriter sw = File.AppendText(filePath.FullName);
+            StreamWriter sw = File.CreateText(filePath.FullName);
 
             foreach (DeviceNode devNode in content.Branches)
             {
