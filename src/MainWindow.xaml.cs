@@ -225,7 +225,7 @@ namespace FenneRa
         private void Add_Click(object sender, RoutedEventArgs e)
         {
             if (projectHandler.Project.SelectedNode == null)
-                projectHandler.AddNode(projectHandler.Project.Root.ChannelNode);
+                AddDevice_Click(sender, e);
             else
                 projectHandler.AddNode();
         }
