@@ -32,6 +32,10 @@ namespace FenneRa
             for (int i = 0; i < dataGrid.Items.Count; i++)
             {
                 DataGridRow row = dataGrid.ItemContainerGenerator.ContainerFromIndex(i) as DataGridRow;
+                if (row == null)
+                {
+                    continue;
+                }
                 Rect bounds = VisualTreeHelper.GetDescendantBounds(row);
                 Point relativePosition = position.Invoke(row);
 
@@ -47,7 +51,7 @@ namespace FenneRa
         {
             T result = default(T);
             HitTestResult hit = VisualTreeHelper.HitTest(visual, location);
-            if (hit.VisualHit is FrameworkElement)
+            if (hit != null && hit.VisualHit is FrameworkElement)
             {
                 FrameworkElement frameworkElement = hit.VisualHit as FrameworkElement;
                 if (frameworkElement.DataContext is T)
