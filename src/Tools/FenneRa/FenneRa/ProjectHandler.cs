@@ -483,6 +483,7 @@ namespace FenneRa
             {
                 MoveObjectNode(source as ObjectNode, target);
                 ReorderObjectIds(sourceParent as TelegramNode);
+                ReorderObjectIds(source.Parent as TelegramNode);
                 ReAssignListView(listViewDevice, sourceParent);
                 NodeMoved(source);
             }
