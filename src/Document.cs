@@ -25,9 +25,9 @@ namespace FenneRa
                 sw.WriteLine("");
                 PrintObjectHeader( sw);
 
-                foreach (ObjectNode telNode in devNode.TelegramNode.Branches)
+                foreach (ObjectNode objectNode in devNode.TelegramNode.Branches)
                 {
-                    PrintObject(telNode, sw);
+                    PrintObject(objectNode, sw);
                 }
                 sw.WriteLine("");
             }

@@ -16,7 +16,7 @@ namespace FenneRa
         void ResetGUI();
         void DisplayCopiedNode(BaseNode node);
         void SetListViewContent(BranchNode node);
-        void SetBasicPropertyViewConent(BranchNode node);
-        void ClearBasicPropertyViewConent();
+        void SetBasicPropertyViewContent(BranchNode node);
+        void ClearBasicPropertyViewContent();
     }
 }

@@ -227,10 +227,10 @@ namespace FenneRa
 
             if (rowIndex >= 0 && rowIndex < dgObjects.Items.Count)
             {
-                BranchNode ancestor = dgObjects.SelectedItem as BranchNode;
+                BranchNode source = dgObjects.SelectedItem as BranchNode;
                 BranchNode target = dgObjects.Items[rowIndex] as BranchNode;
 
-                projectHandler.MoveNode(ancestor, target);
+                projectHandler.MoveNode(source, target);
             }
         }
 

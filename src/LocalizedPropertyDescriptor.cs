@@ -9,7 +9,7 @@ namespace FenneRa
 {
     public class LocalizedPropertyDescriptor : PropertyDescriptor
     {
-        #region Private pronerties
+        #region Private properties
 
         private PropertyDescriptor propertyDescriptor;
 

@@ -23,7 +23,7 @@ namespace FenneRa
         private ListViewChannel listViewChannel;
         private ListViewDevice listViewDevice;
         private PropertiesView propertiesView;
-        private DevcieBasicPropertiesView devcieBasicPropertiesView;
+        private DevcieBasicPropertiesView deviceBasicPropertiesView;
         private ObjectBasicPropertiesView objectBasicPropertiesView;
         private FileInfoView fileInfoView;
         private SummeryView summeryView;
@@ -41,12 +41,12 @@ namespace FenneRa
             listViewChannel = new ListViewChannel(projectHandler);
             listViewDevice = new ListViewDevice(projectHandler);
             propertiesView = new PropertiesView(projectHandler);
-            devcieBasicPropertiesView = new DevcieBasicPropertiesView(projectHandler);
+            deviceBasicPropertiesView = new DevcieBasicPropertiesView(projectHandler);
             objectBasicPropertiesView = new ObjectBasicPropertiesView(projectHandler);
             fileInfoView = new FileInfoView();
             summeryView = new SummeryView();
             projectHandler.SetGuiViews(this, treeView, listViewChannel, listViewDevice, propertiesView,
-                devcieBasicPropertiesView, objectBasicPropertiesView, fileInfoView, summeryView);
+                deviceBasicPropertiesView, objectBasicPropertiesView, fileInfoView, summeryView);
 
             treeHost.Content = treeView;
             propertiesHost.Content = propertiesView;
@@ -357,7 +357,7 @@ namespace FenneRa
             listViewChannel.Reset();
             listViewDevice.Reset();
             propertiesView.Reset();
-            devcieBasicPropertiesView.Reset();
+            deviceBasicPropertiesView.Reset();
             objectBasicPropertiesView.Reset();
             fileInfoView.Reset();
             summeryView.Reset();
@@ -380,17 +380,17 @@ namespace FenneRa
                 listHost.Content = listViewDevice;
         }
 
-        public void SetBasicPropertyViewConent(BranchNode node)
+        public void SetBasicPropertyViewContent(BranchNode node)
         {
             if (node is DeviceNode || node is TelegramNode)
-                basicPropertiesHost.Content = devcieBasicPropertiesView;
+                basicPropertiesHost.Content = deviceBasicPropertiesView;
             else if (node is ObjectNode)
                 basicPropertiesHost.Content = objectBasicPropertiesView;
             else
                 basicPropertiesHost.Content = null;
         }
 
-        public void ClearBasicPropertyViewConent()
+        public void ClearBasicPropertyViewContent()
         {
             basicPropertiesHost.Content = null;
         }

@@ -182,7 +182,7 @@ namespace FenneRa
             {
                 basicPropertyViewObject.Update(node);
             }
-            mainWindow.SetBasicPropertyViewConent(node);
+            mainWindow.SetBasicPropertyViewContent(node);
           
         } 
         public void DisplayProperties(Object obj)
@@ -446,7 +446,7 @@ namespace FenneRa
             ReAssignListView(list, parent);
             summeryView.Update(project.Root);
             propertiesView.Reset();
-            mainWindow.ClearBasicPropertyViewConent();
+            mainWindow.ClearBasicPropertyViewContent();
             mainWindow.NotifyProjectUnsaved();
             project.Saved = false;
 
