@@ -111,7 +111,7 @@ namespace FenneRa
                 this.txtName.Text = this.properties.Name;
                 this.txtSlaveAddress.Text = this.properties.SlaveAddress.ToString();
                 this.txtPrimaryAddress.Text = this.properties.PrimaryAddress.ToString();
-                this.txtNode.Text = (this.properties).Name;
+                this.txtNode.Text = this.properties.Name;
             }
         }
 

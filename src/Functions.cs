@@ -158,8 +158,7 @@ namespace FenneRa
 
             if (parsed)
             {
-                string s = t.ToString();
-                ulong value = ulong.Parse(s);
+                ulong value = ulong.Parse(t.ToString());
                 parsed = WithinLimits(value, min, max);
             }
 

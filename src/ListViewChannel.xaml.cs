@@ -57,7 +57,6 @@ namespace FenneRa
         {
             if (e.ChangedButton == MouseButton.Left && dgDevices.SelectedItem is DeviceNode)
             {
-                DeviceNode device = dgDevices.SelectedItem as DeviceNode;
                 ShowObjects(sender, e);
             }
         }

@@ -14,7 +14,7 @@ namespace FenneRa
     /// </summary>
     public partial class ListViewDevice : UserControl, IGUIView
     {
-        private ProjectHandler projectHandler = new ProjectHandler();
+        private ProjectHandler projectHandler;
         private TelegramNode telegram;
         
         public ListViewDevice(ProjectHandler projectHandler)
@@ -28,7 +28,7 @@ namespace FenneRa
             if (dgObjects.SelectedItem as BaseNode != null)
             {
                 projectHandler.ListNodeSelected(dgObjects.SelectedItem as BaseNode);
-                projectHandler.ListNodesSelected((from c in dgObjects.SelectedItems.Cast<BaseNode>() select c).ToArray());
+                projectHandler.ListNodesSelected(dgObjects.SelectedItems.Cast<BaseNode>().ToArray());
             }
         }
         

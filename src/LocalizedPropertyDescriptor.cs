@@ -59,10 +59,7 @@ namespace FenneRa
         private string GetLocalizationText(string lookUpText)
         {
             ResourceManager rm = GetLocalizationTable(ComponentType);
-            object key = null;
-            key = int.Parse(rm.GetString(lookUpText));
-
-            return ResourceLanguageHandler.getValue((int)key);
+            return ResourceLanguageHandler.getValue(int.Parse(rm.GetString(lookUpText)));
         }
 
         private ResourceManager GetLocalizationTable(Type type)

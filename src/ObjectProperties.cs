@@ -163,7 +163,7 @@ namespace FenneRa
 		{
 			this.objectId = FetchObjectId();
 			this.deviceId = FetchDeviceID();
-			Name = Name = AutomaticGenerateName();
+			Name = AutomaticGenerateName();
 			this.telegramNr = 1;
 			DefaultVIB();
 			
@@ -191,7 +191,6 @@ namespace FenneRa
 			{
 				// Jump to correct VIB-list
 				XAttribute vib = XML.Attribute("Vib");
-				string[] list = vib.Value.Split(' ');
 				
 				// Two byte vif
 				if (vib.Value.Contains("FB")) 
@@ -283,7 +282,6 @@ namespace FenneRa
 		public override IEnumerable FetchProperties()
 		{
 			List<XAttribute> list = new List<XAttribute>();
-			string temp = "";
 			
 			list.Add(new XAttribute("ObjectId", objectId));
 			list.Add(new XAttribute("DeviceId", deviceId.ToString("X2")));
@@ -296,15 +294,12 @@ namespace FenneRa
 			list.Add(new XAttribute("Tariff", tariff));
 			list.Add(new XAttribute("Storage", storage));
 			
-			temp = ((int)function).ToString("X2");
-			list.Add(new XAttribute("Function", temp));
+			list.Add(new XAttribute("Function", ((int)function).ToString("X2")));
 			
-			temp = ((int)mbusDT).ToString("X2");
-			list.Add(new XAttribute("MBusDT", temp));
+			list.Add(new XAttribute("MBusDT", ((int)mbusDT).ToString("X2")));
 			
 			HexStringPair pair = (HexStringPair)ModbusFunction;
-			temp = pair.Hex;
-			list.Add(new XAttribute("ModbusFunction", temp));
+			list.Add(new XAttribute("ModbusFunction", pair.Hex));
 			list.Add(new XAttribute("RegisterRead", registerRead));
 			list.Add(new XAttribute("RegisterWrite", registerWrite));
 			list.Add(new XAttribute("ModbusDT", modbusDT));

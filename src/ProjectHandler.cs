@@ -203,7 +203,7 @@ namespace FenneRa
         {
             if (project.SelectedNode != null && project.SelectedNode is BranchNode)
             {
-                AddNode(project.SelectedNode as BranchNode);
+                AddNode(project.SelectedNode);
             }
             propertiesView.Reload();
         }
@@ -512,7 +512,6 @@ namespace FenneRa
         }
         private void MoveNodeToOtherParent(ObjectNode source, BranchNode target)
         {
-            BranchNode formerParent = source.Parent as BranchNode;
             if (target is ChannelNode)
             {
             }
@@ -544,7 +543,7 @@ namespace FenneRa
         {
             listView.Reset();
             BranchNode formerParent = source.Parent as BranchNode;
-            formerParent.Branches.Remove((BranchNode)source);
+            formerParent.Branches.Remove(source);
             mainWindow.NotifyProjectUnsaved();
             project.Saved = false;
         }
@@ -694,8 +693,7 @@ namespace FenneRa
             XDocument xDoc = new XDocument();
             xDoc.Declaration = new XDeclaration("1.0", "utf-8", "");
             xDoc.Add(new XComment("Comments"));
-            XElement nodeNames = node.Save();
-            xDoc.Add(nodeNames);
+            xDoc.Add(node.Save());
             xDoc.Save(filePath.FullName);
         }
 
@@ -718,7 +716,7 @@ namespace FenneRa
             {
                 DeviceNode device = (DeviceNode)parent;
                 BranchNode newNode = new ObjectNode(xDoc.Element("Object"), device.TelegramNode);
-                AddNode((BranchNode)device.TelegramNode, newNode);
+                AddNode(device.TelegramNode, newNode);
             }
             else if (parent is TelegramNode && xDoc.Element("Object") != null)
             {

@@ -57,7 +57,7 @@ namespace FenneRa
             try
             {
                 int value = int.Parse(XML.Attribute("Medium").Value, System.Globalization.NumberStyles.HexNumber);
-                return (HexStringPair)LookUpValue<HexStringPair>(value, mediums, defaultMedium).ToString();
+                return LookUpValue<HexStringPair>(value, mediums, defaultMedium);
             }
             catch
             {
@@ -251,7 +251,7 @@ namespace FenneRa
             get { return deviceId; }
             set
             {
-                if (Functions.WithinLimits(value, (ushort)0, (ushort)31))
+                if (Functions.WithinLimits(value, 0, 31))
                     deviceId = value;
             }
         }
@@ -266,7 +266,7 @@ namespace FenneRa
             get { return primaryAddress; }
             set
             {
-                if (Functions.WithinLimits(value, (ushort)0, (ushort)250))
+                if (Functions.WithinLimits(value, 0, 250))
                     primaryAddress = value;
             }
         }
@@ -282,7 +282,7 @@ namespace FenneRa
             {
                 uint result = 0;
                 if (uint.TryParse(value, out result))
-                    if (Functions.WithinLimits(result, (uint)0, (uint)99999999))
+                    if (Functions.WithinLimits(result, 0, 99999999))
                     {
                         idNumber = result.ToString("D8");
                         UpdateSecondaryAddress();
@@ -302,7 +302,7 @@ namespace FenneRa
             get { return version; }
             set
             {
-                if (Functions.WithinLimits(value, (ushort)16, (ushort)31))
+                if (Functions.WithinLimits(value, 16, 31))
                 {
                     version = value;
                     UpdateSecondaryAddress();
@@ -363,7 +363,7 @@ namespace FenneRa
             get { return slaveAddress; }
             set
             {
-                if (Functions.WithinLimits(value, (ushort)1, (ushort)247))
+                if (Functions.WithinLimits(value, 1, 247))
                     slaveAddress = value;
             }
         }
@@ -389,11 +389,9 @@ namespace FenneRa
             get { return initRegister; }
             set
             {
-                DeviceNode device = Owner as DeviceNode;
-                DeviceProperties dp = device.Properties as DeviceProperties;
-                if (dp.Protocol == Protocol.JBus && Functions.WithinLimits(value, (uint)0, (uint)65535))
+                if (Protocol == Protocol.JBus && Functions.WithinLimits(value, 0, 65535))
                     initRegister = value;
-                else if (dp.Protocol == Protocol.Modbus && Functions.WithinLimits(value, (uint)1, (uint)65536))
+                else if (Protocol == Protocol.Modbus && Functions.WithinLimits(value, 1, 65536))
                     initRegister = value;
             }
         }

@@ -68,8 +68,6 @@ namespace FenneRa
         public override InvalidProperty[] InvalidProperties()
         {
             List<InvalidProperty> invalidProperties = new List<InvalidProperty>();
-            DeviceNode device = this.Parent as DeviceNode;
-            DeviceProperties deviceProperties = device.Properties as DeviceProperties;
 
             InvalidLength(ref invalidProperties);
 
