@@ -328,6 +328,8 @@ namespace FenneRa
         }
         private void PasteBranch(BranchNode parent)
         {
+            if (parent is DeviceNode && project.CopiedNode is DeviceNode)
+                parent = parent.Parent as ChannelNode;
             if (parent is ChannelNode && parent.Branches.Count == 32)
             {
                 MessageBox.Show(ResourceLanguageHandler.getValue("MaxChannels"), "", MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK);
@@ -336,8 +338,6 @@ namespace FenneRa
             }
             if (parent is ChannelNode && project.CopiedNode is ObjectNode)
                 return;
-            if (parent is DeviceNode && project.CopiedNode is DeviceNode)
-                parent = parent.Parent as ChannelNode;
             if ((parent is TelegramNode || parent is ObjectNode || parent is DeviceNode) && project.CopiedNode is DeviceNode)
                 return;
             if (parent is DeviceNode)
@@ -559,9 +559,9 @@ namespace FenneRa
                     MoveNode(node, target);
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         public void MoveNodeDown(BranchNode node)
@@ -576,9 +576,9 @@ namespace FenneRa
                     MoveNode(node, target);
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         private void NodeMoved(BaseNode movedNode)
