@@ -83,8 +83,8 @@ namespace FenneRa
         void PropertyChanged()
         {
             this.properties.Name = (string.IsNullOrWhiteSpace(this.txtName.Text)) ? this.properties.Name : this.txtName.Text;
-            this.properties.SlaveAddress = (string.IsNullOrWhiteSpace(this.txtSlaveAddress.Text)) ? this.properties.SlaveAddress : Byte.Parse(this.txtSlaveAddress.Text);
-            this.properties.PrimaryAddress = (string.IsNullOrWhiteSpace(this.txtPrimaryAddress.Text)) ? this.properties.PrimaryAddress : Byte.Parse(this.txtPrimaryAddress.Text);
+            this.properties.SlaveAddress = Byte.TryParse(this.txtSlaveAddress.Text, out byte slaveAddress) ? slaveAddress : this.properties.SlaveAddress;
+            this.properties.PrimaryAddress = Byte.TryParse(this.txtPrimaryAddress.Text, out byte primaryAddress) ? primaryAddress : this.properties.PrimaryAddress;
             this.projectHandler.BasicPropertyChanged(this.properties.Owner);
         }
 

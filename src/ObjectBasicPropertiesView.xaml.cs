@@ -100,8 +100,8 @@ namespace FenneRa
         private void PropertyChanged()
         {
             properties.Name = string.IsNullOrWhiteSpace(txtName.Text) ? properties.Name : txtName.Text;
-            properties.ObjectId = string.IsNullOrWhiteSpace(txtObjectID.Text) ? properties.ObjectId : byte.Parse(txtObjectID.Text);
-            properties.RegisterRead = string.IsNullOrWhiteSpace(txtModbusRegister.Text) ? properties.RegisterRead : UInt32.Parse(txtModbusRegister.Text);
+            properties.ObjectId = byte.TryParse(txtObjectID.Text, out byte objectId) ? objectId : properties.ObjectId;
+            properties.RegisterRead = UInt32.TryParse(txtModbusRegister.Text, out uint registerRead) ? registerRead : properties.RegisterRead;
             properties.ModbusDT = (ModbusDataTypes)cmbModbusDataType.SelectedItem;
             projectHandler.BasicPropertyChanged(properties.Owner);
         }
