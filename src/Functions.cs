@@ -142,16 +142,7 @@ namespace FenneRa
 
         public static bool CheckTextBoxInput<T>(TextBox textBox, TextCompositionEventArgs tce, TryParseHandler<T> tryParse, ulong min, ulong max)
         {
-            string currentText = "";
-
-            if (textBox.SelectionStart == 0)
-            {
-                currentText = tce.Text;
-            }
-            else
-            {
-                currentText = textBox.Text + tce.Text;
-            }
+            string currentText = textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, tce.Text);
 
             T t;
             bool parsed = tryParse(currentText, out t);
