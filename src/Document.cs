@@ -17,7 +17,7 @@ namespace FenneRa
 
         public void Create()
         {
-            StreamWriter sw = File.CreateText(filePath.FullName);
+            using StreamWriter sw = File.CreateText(filePath.FullName);
 
             foreach (DeviceNode devNode in content.Branches)
             {
