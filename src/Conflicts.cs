@@ -67,7 +67,7 @@ namespace FenneRa
         private void help_Click(object sender, RoutedEventArgs e)
         {
             Help.ShowHelp(null,
-            Environment.CurrentDirectory + "\\Modbus2MBus.chm",
+            AppDomain.CurrentDomain.BaseDirectory + "Modbus2MBus.chm",
             "HM_Config_Conflicts.htm");
         }
 
